@@ -66,11 +66,11 @@ internal static class Launcher
                         "Sw1ng Tweaks",
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
-                    }
+                }
             }
-                // Exit code 0 is returned even when the error dialog above was shown. Only a
-                // missing script or a thrown exception yields 1.
-                return ExitOk;
+            // Exit code 0 is returned even when the error dialog above was shown. Only a
+            // missing script or a thrown exception yields 1.
+            return ExitOk;
         }
         catch (Exception error)
         {
