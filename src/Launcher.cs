@@ -13,7 +13,7 @@ using System.Management.Automation.Runspaces;
 internal static class Launcher
 {
     private const int ExitOk = 0;
-    private const int ExitPowerShell = 1;
+    private const int ExitFailure = 1;
 
     [STAThread]
     private static int Main()
@@ -31,7 +31,7 @@ internal static class Launcher
                 "Sw1ng Tweaks",
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Error);
-            return ExitPowerShell;
+            return ExitFailure;
         }
 
         try
@@ -79,7 +79,7 @@ internal static class Launcher
                 "Sw1ng Tweaks",
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Error);
-            return ExitPowerShell;
+            return ExitFailure;
         }
     }
 
